@@ -36,7 +36,6 @@ namespace WixToolset.Dtf.WindowsInstaller
         Success
     }
 
-    [AttributeUsage(AttributeTargets.Method)]
     public sealed class CustomActionAttribute : Attribute
     {
     }
