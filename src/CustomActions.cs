@@ -73,43 +73,43 @@ namespace IroncadConfigModifier
                 }
 
                 // Modify the value of the attribute
-                string t = doc.GetElementsByTagName("probing")[0].Attributes.GetNamedItem("privatePath").Value;
-                if (!t.Contains("CalroniaAddIn;"))
+                string privatePathValue = doc.GetElementsByTagName("probing")[0].Attributes.GetNamedItem("privatePath").Value;
+                if (!privatePathValue.Contains("CalroniaAddIn;"))
                 {
                     // A separator goes in only when the existing value is non-empty and lacks a
                     // trailing ';'. For example, "bin" becomes "bin;CalroniaAddIn;", and ""
                     // becomes "CalroniaAddIn;".
-                    if (t.Length > 0 && t[t.Length - 1] != ';')
+                    if (privatePathValue.Length > 0 && privatePathValue[privatePathValue.Length - 1] != ';')
                     {
-                        t += ";";
+                        privatePathValue += ";";
                     }
-                    t += "CalroniaAddIn;";
+                    privatePathValue += "CalroniaAddIn;";
                 }
 
                 // Contains is a plain substring test, so a path that merely starts with
                 // CalroniaAddIn\Common also counts as present and nothing is added.
-                if (!t.Contains(@"CalroniaAddIn\Common"))
+                if (!privatePathValue.Contains(@"CalroniaAddIn\Common"))
                 {
-                    if (t.Length > 0 && t[t.Length - 1] != ';')
+                    if (privatePathValue.Length > 0 && privatePathValue[privatePathValue.Length - 1] != ';')
                     {
-                        t += ";";
+                        privatePathValue += ";";
                     }
-                    t += @"CalroniaAddIn\Common;";
+                    privatePathValue += @"CalroniaAddIn\Common;";
                 }
 
-                if (!t.Contains(@"CalroniaAddIn\ParaFlex"))
+                if (!privatePathValue.Contains(@"CalroniaAddIn\ParaFlex"))
                 {
                     // Unlike the two checks above, this one has no length guard, so an empty value
                     // would throw here; it never is, because the first check always leaves at
                     // least "CalroniaAddIn;".
-                    if (t[t.Length - 1] != ';')
+                    if (privatePathValue[privatePathValue.Length - 1] != ';')
                     {
-                        t += ";";
+                        privatePathValue += ";";
                     }
-                    t += @"CalroniaAddIn\ParaFlex;";
+                    privatePathValue += @"CalroniaAddIn\ParaFlex;";
                 }
 
-                doc.GetElementsByTagName("probing")[0].Attributes.GetNamedItem("privatePath").Value = t;
+                doc.GetElementsByTagName("probing")[0].Attributes.GetNamedItem("privatePath").Value = privatePathValue;
 
                 // Save the XML file
                 doc.Save(session["APPDIR"] + "\\IRONCAD.exe.config");
